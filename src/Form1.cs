@@ -156,8 +156,8 @@ namespace EInvoiceTools
                 {
                     IdValue = serialNumber,
                     IssuedBy = issuedBy,
-                    FromDate = fromDate.ToString("yyyy-MM-dd HH:mm:ss.sss"),
-                    ThruDate = thruDate.ToString("yyyy-MM-dd HH:mm:ss.sss"),
+                    FromDate = fromDate.ToString("yyyy-MM-dd HH:mm:ss.fff"),
+                    ThruDate = thruDate.ToString("yyyy-MM-dd HH:mm:ss.fff"),
                 };
 
                 progress.Report(45);
