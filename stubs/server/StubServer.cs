@@ -149,7 +149,8 @@ namespace StubServer
 
         /// <summary>
         /// A batch comes as JSON (sent as multipart/form-data without a boundary), one document
-        /// as multipart. Stores every document whose signatures are valid.
+        /// as multipart. Stores every document whose signatures are valid; "N" when nothing arrived
+        /// or a signature fails.
         /// </summary>
         string CompleteSigning(string contentType, byte[] body)
         {
@@ -174,16 +175,14 @@ namespace StubServer
             {
                 return JsonConvert.SerializeObject(new { isSuccess = "N", message = "Không nhận được tài liệu đã ký" });
             }
-            var invalid = documents.Keys.Where(key => !SignaturesValid(documents[key])).ToList();
-            if (invalid.Count > 0)
+            var stored = documents.Keys.Where(key => SignaturesValid(documents[key])).ToList();
+            foreach (var key in stored)
             {
-                return JsonConvert.SerializeObject(new { isSuccess = "N", message = $"Chữ ký không hợp lệ: {string.Join(", ", invalid)}" });
+                File.WriteAllBytes(DocumentPath(key), documents[key]);
             }
-            foreach (var document in documents)
-            {
-                File.WriteAllBytes(DocumentPath(document.Key), document.Value);
-            }
-            return JsonConvert.SerializeObject(new { isSuccess = "Y", message = $"Đã lưu tài liệu đã ký: {string.Join(", ", documents.Keys)}" });
+            var invalid = documents.Keys.Except(stored).ToList();
+            var message = $"Đã lưu tài liệu đã ký: {string.Join(", ", stored)}" + (invalid.Count > 0 ? $"; chữ ký không hợp lệ: {string.Join(", ", invalid)}" : "");
+            return JsonConvert.SerializeObject(new { isSuccess = invalid.Count == 0 ? "Y" : "N", message });
         }
 
         string DocumentPath(string id)
