@@ -1,7 +1,6 @@
 using EInvoiceTools.Business;
 using System.IO;
 using System.Security.Cryptography;
-using System.Xml;
 using Xunit;
 
 namespace EInvoiceTools.Tests
@@ -11,21 +10,14 @@ namespace EInvoiceTools.Tests
         static readonly byte[] Invoice = File.ReadAllBytes(Path.Combine(Signing.ShippedData, "INV001.xml"));
         static readonly RSACryptoServiceProvider Rsa = (RSACryptoServiceProvider)Signing.Certificate.PrivateKey;
 
-        static XmlDocument Load(byte[] data)
-        {
-            var document = new XmlDocument { PreserveWhitespace = true };
-            document.Load(new MemoryStream(data));
-            return document;
-        }
-
         [Fact]
         public void SignatureAtTheNodeVerifiesAndASecondOneLeavesItValid()
         {
             var sellerSigned = SignInvoiceXml.ExecSignData(Invoice, "INV001", "/HDon/DSCKS/NBan", Rsa, Signing.Certificate);
-            Signing.AssertSignedAt(Load(sellerSigned), "/HDon/DSCKS/NBan");
+            Signing.AssertSignedAt(Signing.Load(sellerSigned), "/HDon/DSCKS/NBan");
 
             var bothSigned = SignInvoiceXml.ExecSignData(sellerSigned, "INV001", "/HDon/DSCKS/NMua", Rsa, Signing.Certificate);
-            Signing.AssertSignedAt(Load(bothSigned), "/HDon/DSCKS/NBan", "/HDon/DSCKS/NMua");
+            Signing.AssertSignedAt(Signing.Load(bothSigned), "/HDon/DSCKS/NBan", "/HDon/DSCKS/NMua");
         }
 
         [Fact]

@@ -101,11 +101,16 @@ namespace EInvoiceTools.Tests
             return run.Result;
         }
 
-        public static XmlDocument Stored(string id)
+        public static XmlDocument Load(byte[] data)
         {
             var document = new XmlDocument { PreserveWhitespace = true };
-            document.Load(Path.Combine(DataFolder, id + ".xml"));
+            document.Load(new MemoryStream(data));
             return document;
+        }
+
+        public static XmlDocument Stored(string id)
+        {
+            return Load(File.ReadAllBytes(Path.Combine(DataFolder, id + ".xml")));
         }
 
         /// <summary>
