@@ -74,9 +74,10 @@ namespace EInvoiceTools
             if (_parameterData.LoginKey.IsNullOrEmpty())
             {
                 // Returns before progress and the web client exist, and the timer is never
-                // started, so nothing else may run on this path.
+                // started, so nothing else may run on this path. The form has no window yet, and
+                // Close would dispose it before the caller shows it, so it closes once shown.
                 this.ResponseMessages = new ErrorMessages { ErrorCode = "401", Errors = "Phiên đăng nhập hết hạn" };
-                this.Close();
+                this.Shown += (sender, e) => this.Close();
                 return;
             }
             // Progress<int> captures the UI SynchronizationContext here, so Report only posts this

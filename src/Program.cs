@@ -42,11 +42,7 @@ namespace EInvoiceTools
             }
 
             var form = new Form1(x509, reqData);
-            // The expired-login path sets ResponseMessages and closes the form in its constructor.
-            if (form.ResponseMessages == null)
-            {
-                Application.Run(form);
-            }
+            Application.Run(form);
             MessageBox.Show($"{form.ResponseMessages.Errors} ({form.ResponseMessages.ErrorCode})", "EInvoiceTools");
         }
     }

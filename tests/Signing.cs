@@ -90,10 +90,7 @@ namespace EInvoiceTools.Tests
             var run = new Task<ErrorMessages>(() =>
             {
                 var form = new Form1(Certificate, new SignatureRequestData { LoginKey = loginKey, CsrfToken = "csrf", ClientId = "client-1", ActionType = actionType, IdValue = idValue });
-                if (form.ResponseMessages == null)
-                {
-                    form.ShowDialog();
-                }
+                form.ShowDialog();
                 return form.ResponseMessages;
             });
             FormThreadWork.Add(run.RunSynchronously);
