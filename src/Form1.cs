@@ -140,7 +140,7 @@ namespace EInvoiceTools
         {
             try
             {
-                RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)this._x509.PrivateKey;
+                RSA rsa = this._x509.GetRSAPrivateKey();
                 //ENABLE TLS 1.1 and TLS 1.2
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls
                                                                 | System.Net.SecurityProtocolType.Tls11
@@ -189,9 +189,9 @@ namespace EInvoiceTools
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls
                                                             | System.Net.SecurityProtocolType.Tls11
                                                             | System.Net.SecurityProtocolType.Tls12;
-            // Requires the certificate's private key to be an RSACryptoServiceProvider. This cast
-            // is outside the try blocks.
-            RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)_x509.PrivateKey;
+            // Reads the certificate's RSA private key, whichever provider holds it (CryptoAPI or
+            // CNG), outside the try blocks.
+            RSA rsa = _x509.GetRSAPrivateKey();
             byte[] agreementData;
             try
             {
@@ -268,7 +268,7 @@ namespace EInvoiceTools
                                                             | System.Net.SecurityProtocolType.Tls12;
             string batchSigning = "N"; //Y: all(yet), N: single, AN: all(not yet), SN: single (not yet)
             List<ItemData> signedDataList = new List<ItemData>();
-            RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)_x509.PrivateKey;
+            RSA rsa = _x509.GetRSAPrivateKey();
             object pullData = null;
             string signedNode = null;
             try
@@ -424,7 +424,7 @@ namespace EInvoiceTools
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls
                                                             | System.Net.SecurityProtocolType.Tls11
                                                             | System.Net.SecurityProtocolType.Tls12;
-            RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)_x509.PrivateKey;
+            RSA rsa = _x509.GetRSAPrivateKey();
             byte[] agreementData;
             try
             {
@@ -499,7 +499,7 @@ namespace EInvoiceTools
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls
                                                             | System.Net.SecurityProtocolType.Tls11
                                                             | System.Net.SecurityProtocolType.Tls12;
-            RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)_x509.PrivateKey;
+            RSA rsa = _x509.GetRSAPrivateKey();
             byte[] invoiceData;
             Dictionary<string, string> invoiceHeaderData;
             try
@@ -576,7 +576,7 @@ namespace EInvoiceTools
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls
                                                             | System.Net.SecurityProtocolType.Tls11
                                                             | System.Net.SecurityProtocolType.Tls12;
-            RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)_x509.PrivateKey;
+            RSA rsa = _x509.GetRSAPrivateKey();
             byte[] invoiceData;
 
             try
@@ -639,7 +639,7 @@ namespace EInvoiceTools
             }
         }
 
-        private byte[] ExecuteSign(byte[] data, string signDataId, string nodePath, RSACryptoServiceProvider rsa, int progressStepAfterSign = 2)
+        private byte[] ExecuteSign(byte[] data, string signDataId, string nodePath, RSA rsa, int progressStepAfterSign = 2)
         {
             // The timer adds Step to the bar on each tick, so Step is zeroed while signing runs
             // and then set to progressStepAfterSign (2, the designer value). If ExecSignData

@@ -23,8 +23,7 @@ namespace EInvoiceTools.Tests
     public static class Signing
     {
         public const string LoginKey = "einvoicetools:demo-key";
-        // A self-signed certificate with its key, made with openssl; loaded from PKCS#12, its
-        // PrivateKey is an RSACryptoServiceProvider as a token's is.
+        // A self-signed certificate with its RSA key, made with openssl and loaded from PKCS#12.
         public static readonly X509Certificate2 Certificate = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "test-certificate.pfx"), "test");
         public static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "einvoicetools-tests-" + Guid.NewGuid().ToString("N"));
         public static readonly string ShippedData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");

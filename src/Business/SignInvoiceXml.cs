@@ -14,7 +14,7 @@ namespace EInvoiceTools.Business
         /// KeyInfo) and appends the Signature to the node at nodePath. Returns the whole document
         /// as UTF-8 bytes, or null when the document has no node at nodePath.
         /// </summary>
-        public static byte[] ExecSignData(byte[] data, string signDataId, string nodePath, RSACryptoServiceProvider rsa, X509Certificate2 x509)
+        public static byte[] ExecSignData(byte[] data, string signDataId, string nodePath, RSA rsa, X509Certificate2 x509)
         {
             var document = new XmlDocument { PreserveWhitespace = true };
             using (var stream = new MemoryStream(data))
