@@ -110,6 +110,10 @@ namespace StubServer
                     }
                     if (form.ContainsKey("contentFile"))
                     {
+                        if (action == "complete-signing-seller" && (!form.ContainsKey("signedBy") || form["signedBy"].Length == 0))
+                        {
+                            throw new Reply(400, "Thiếu signedBy");
+                        }
                         if (!SignaturesValid(form["contentFile"]))
                         {
                             throw new Reply(400, "Chữ ký không hợp lệ");
