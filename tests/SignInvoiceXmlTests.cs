@@ -1,6 +1,7 @@
 using EInvoiceTools.Business;
 using System.IO;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Xunit;
 
 namespace EInvoiceTools.Tests
@@ -8,7 +9,7 @@ namespace EInvoiceTools.Tests
     public class SignInvoiceXmlTests
     {
         static readonly byte[] Invoice = File.ReadAllBytes(Path.Combine(Signing.ShippedData, "INV001.xml"));
-        static readonly RSACryptoServiceProvider Rsa = (RSACryptoServiceProvider)Signing.Certificate.PrivateKey;
+        static readonly RSA Rsa = Signing.Certificate.GetRSAPrivateKey();
 
         [Fact]
         public void SignatureAtTheNodeVerifiesAndASecondOneLeavesItValid()
