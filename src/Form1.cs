@@ -33,11 +33,11 @@ namespace EInvoiceTools
 
         IProgress<int> progress = null;
 
-        public Form1(X509Certificate2 rsa, SignatureRequestData reqData)
+        public Form1(X509Certificate2 x509, SignatureRequestData reqData)
         {
             InitializeComponent();
             this.GetParameter(reqData);
-            this.InitProcess(rsa);
+            this.InitProcess(x509);
         }
 
         private void GetParameter(SignatureRequestData reqData)
@@ -53,7 +53,7 @@ namespace EInvoiceTools
             // One request id fills every id field. Each handler reads the field it names.
             _parameterData.AgreementId = reqData.IdValue;
             _parameterData.IdValue = reqData.IdValue;
-            _parameterData.InvoiceRefernceNumber = reqData.IdValue;
+            _parameterData.InvoiceReferenceNumber = reqData.IdValue;
 
             // An empty action defaults to seller invoice signing and replaces the Action copied
             // above.
@@ -508,8 +508,8 @@ namespace EInvoiceTools
                 await Task.Delay(5);
 
                 /// Step 1: Pull Invoice Data xml
-                invoiceData = await _webservices.DownloadInvoiceXmlByReference(_parameterData.InvoiceRefernceNumber);
-                invoiceHeaderData = await _webservices.GetInvoiceHeaderByReference(_parameterData.InvoiceRefernceNumber);
+                invoiceData = await _webservices.DownloadInvoiceXmlByReference(_parameterData.InvoiceReferenceNumber);
+                invoiceHeaderData = await _webservices.GetInvoiceHeaderByReference(_parameterData.InvoiceReferenceNumber);
                 progress.Report(55);
             }
             catch (RestException apiEx)
@@ -541,7 +541,7 @@ namespace EInvoiceTools
                 /// Step 3: Send Signed data
                 await _webservices.SendSignedInvoiceBuyerXml(
                     signedXml,
-                    _parameterData.InvoiceRefernceNumber,
+                    _parameterData.InvoiceReferenceNumber,
                     _parameterData.ClientId);
 
                 progress.Report(100);
@@ -654,15 +654,14 @@ namespace EInvoiceTools
             return signedXml;
         }
 
-        private string GetTokenPartyName(X509Certificate2 subJect, bool forIssuer = false)
+        private string GetTokenPartyName(X509Certificate2 certificate, bool forIssuer = false)
         {
             // forIssuer false reads the subject name and true reads the issuer name.
-            string nameInfo = subJect.GetNameInfo(X509NameType.SimpleName, forIssuer);
-            return nameInfo;
+            return certificate.GetNameInfo(X509NameType.SimpleName, forIssuer);
         }
 
         /// <summary>
-        /// Intercedp Timer
+        /// Intercept Timer
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
@@ -676,7 +675,7 @@ namespace EInvoiceTools
         }
 
         //Change progressbar work
-        private void changeProgressbarValue(int? increamentValue, int? minValue)
+        private void changeProgressbarValue(int? incrementValue, int? minValue)
         {
             lock (progressValueLock)
             {
@@ -688,7 +687,7 @@ namespace EInvoiceTools
                 {
                     return;
                 }
-                if (increamentValue == null && minValue == null)
+                if (incrementValue == null && minValue == null)
                 {
                     return;
                 }
@@ -698,9 +697,9 @@ namespace EInvoiceTools
                 // 100) reports 100 and (2, null) reports 57.
                 if (minValue == null)
                 {
-                    progress.Report(value + (increamentValue ?? 0));
+                    progress.Report(value + (incrementValue ?? 0));
                 }
-                else if (increamentValue == null && value < (minValue ?? 0))
+                else if (incrementValue == null && value < (minValue ?? 0))
                 {
                     progress.Report(minValue ?? 1);
                 }

@@ -9,6 +9,6 @@ namespace EInvoiceTools.Models
         public string InvoiceId { get; set; }
         public string AgreementId { get; set; }
         public string IdValue { get; set; }
-        public string InvoiceRefernceNumber { get; set; }
+        public string InvoiceReferenceNumber { get; set; }
     }
 }
