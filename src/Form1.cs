@@ -7,7 +7,6 @@ using solneVo.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -140,7 +139,6 @@ namespace EInvoiceTools
         {
             try
             {
-                RSA rsa = this._x509.GetRSAPrivateKey();
                 //ENABLE TLS 1.1 and TLS 1.2
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls
                                                                 | System.Net.SecurityProtocolType.Tls11
@@ -170,7 +168,7 @@ namespace EInvoiceTools
             {
                 // Forces the bar to 100 before ProcessDone, which reports 100 as well.
                 this.changeProgressbarValue(null, 100);
-                this.ProcessDone("-1", $"{apiEx.Message}");
+                this.ProcessDone("-1", apiEx.Message);
             }
             catch (Exception ex)
             {
@@ -205,7 +203,7 @@ namespace EInvoiceTools
             catch (RestException apiEx)
             {
                 this.changeProgressbarValue(null, 100);
-                this.ProcessDone("-1", $"{apiEx.Message}");
+                this.ProcessDone("-1", apiEx.Message);
                 return;
             }
             catch (Exception ex)
@@ -229,7 +227,7 @@ namespace EInvoiceTools
             {
                 // This is decided before sending, so a failed signature gives "400" even when the
                 // upload call succeeds.
-                var isSuccess = signedXml != null ? true : false;
+                var isSuccess = signedXml != null;
                 var signedBy = this.GetTokenPartyName(this._x509);
                 /// Step 3: Send Signed data
                 await _webservices.SendSignedAgreementXml(signedXml, _parameterData.AgreementId, signedBy);
@@ -247,7 +245,7 @@ namespace EInvoiceTools
             catch (RestException apiEx)
             {
                 this.changeProgressbarValue(null, 100);
-                this.ProcessDone("-1", $"{apiEx.Message}");
+                this.ProcessDone("-1", apiEx.Message);
             }
             catch (Exception ex)
             {
@@ -307,7 +305,7 @@ namespace EInvoiceTools
             }
             catch (RestException apiEx)
             {
-                this.ProcessDone("-1", $"{apiEx.Message}");
+                this.ProcessDone("-1", apiEx.Message);
                 return;
             }
             catch (Exception ex)
@@ -350,16 +348,16 @@ namespace EInvoiceTools
                 }
                 progress.Report(completePercentAfterSign);
             }
-            catch (Exception ex) { ex.ToString(); }
+            catch { }
 
             try
             {
                 /// Check Sign Status
                 var isSuccess = false;
                 if (batchSigning.Equals("Y"))
-                    isSuccess = signedDataList.Count() > 0 ? true : false;
+                    isSuccess = signedDataList.Count > 0;
                 else
-                    isSuccess = signedXml != null ? true : false;
+                    isSuccess = signedXml != null;
 
                 var signedBy = this.GetTokenPartyName(this._x509);
                 var responseMsg = String.Empty;
@@ -438,7 +436,7 @@ namespace EInvoiceTools
             catch (RestException apiEx)
             {
                 this.changeProgressbarValue(null, 100);
-                this.ProcessDone("-1", $"{apiEx.Message}");
+                this.ProcessDone("-1", apiEx.Message);
                 return;
             }
             catch (Exception ex)
@@ -458,7 +456,7 @@ namespace EInvoiceTools
 
             try
             {
-                var isSuccess = signedXml != null ? true : false;
+                var isSuccess = signedXml != null;
                 var signedBy = this.GetTokenPartyName(this._x509);
 
                 /// Step 3: Send Signed data
@@ -480,7 +478,7 @@ namespace EInvoiceTools
             catch (RestException apiEx)
             {
                 this.changeProgressbarValue(null, 100);
-                this.ProcessDone("-1", $"{apiEx.Message}");
+                this.ProcessDone("-1", apiEx.Message);
             }
             catch (Exception ex)
             {
@@ -515,13 +513,13 @@ namespace EInvoiceTools
             catch (RestException apiEx)
             {
                 this.changeProgressbarValue(null, 100);
-                this.ProcessDone("-1", $"{apiEx.Message}");
+                this.ProcessDone("-1", apiEx.Message);
                 return;
             }
             catch (Exception ex)
             {
                 this.changeProgressbarValue(null, 100);
-                this.ProcessDone("-1", $"{ex.Message}");
+                this.ProcessDone("-1", ex.Message);
                 return;
             }
 
@@ -535,7 +533,7 @@ namespace EInvoiceTools
 
             try
             {
-                var isSuccess = signedXml != null ? true : false;
+                var isSuccess = signedXml != null;
                 var signedBy = this.GetTokenPartyName(this._x509);
 
                 /// Step 3: Send Signed data
@@ -557,12 +555,12 @@ namespace EInvoiceTools
             catch (RestException apiEx)
             {
                 this.changeProgressbarValue(null, 100);
-                this.ProcessDone("-1", $"{apiEx.Message}");
+                this.ProcessDone("-1", apiEx.Message);
             }
             catch (Exception ex)
             {
                 this.changeProgressbarValue(null, 100);
-                this.ProcessDone("-1", $"{ex.Message}");
+                this.ProcessDone("-1", ex.Message);
             }
         }
 
@@ -611,7 +609,7 @@ namespace EInvoiceTools
 
             try
             {
-                var isSuccess = signedXml != null ? true : false;
+                var isSuccess = signedXml != null;
                 var signedBy = this.GetTokenPartyName(this._x509);
 
                 /// Step 3: Send Signed data
@@ -697,11 +695,11 @@ namespace EInvoiceTools
                 // 100) reports 100 and (2, null) reports 57.
                 if (minValue == null)
                 {
-                    progress.Report(value + (incrementValue ?? 0));
+                    progress.Report(value + incrementValue.Value);
                 }
-                else if (incrementValue == null && value < (minValue ?? 0))
+                else if (incrementValue == null && value < minValue)
                 {
-                    progress.Report(minValue ?? 1);
+                    progress.Report(minValue.Value);
                 }
             }
         }
