@@ -65,8 +65,7 @@ namespace EInvoiceTools.WelteriaWebservices
             }
 
             string uri = string.Format(AgrtUsingRegUri, ApiBaseUri, agreementId);
-            byte[] data = await DownloadXmlSigned(uri, Method.PUT);
-            return data;
+            return await DownloadXmlSigned(uri, Method.PUT);
         }
 
         /// <summary>
@@ -124,8 +123,7 @@ namespace EInvoiceTools.WelteriaWebservices
             // path.
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                string resp = response.Content;
-                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(resp);
+                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(response.Content);
                 // An empty body deserializes to null, hence the fallback text. A body that is not
                 // JSON makes DeserializeObject throw a Newtonsoft exception instead of a
                 // RestException.
@@ -139,8 +137,7 @@ namespace EInvoiceTools.WelteriaWebservices
             // as bytes.
             if (contentType.Contains("application/json"))
             {
-                var respString = response.Content;
-                var responseData = JsonConvert.DeserializeObject<myinvoiceSign.Models.CommonResponseData>(respString);
+                var responseData = JsonConvert.DeserializeObject<myinvoiceSign.Models.CommonResponseData>(response.Content);
                 data = responseData.Data;
             }
             else
@@ -162,8 +159,7 @@ namespace EInvoiceTools.WelteriaWebservices
             }
 
             string uri = string.Format(AgrtMessage300Uri, ApiBaseUri, agreementId);
-            byte[] data = await DownloadXmlSigned(uri, Method.PUT);
-            return data;
+            return await DownloadXmlSigned(uri, Method.PUT);
         }
 
         public async Task<byte[]> DownloadInvoiceXmlAsync(string invoiceId)
@@ -174,8 +170,7 @@ namespace EInvoiceTools.WelteriaWebservices
             }
 
             string uri = string.Format(InvoiceUri, ApiBaseUri, invoiceId);
-            byte[] data = await DownloadXmlSigned(uri, Method.PUT);
-            return data;
+            return await DownloadXmlSigned(uri, Method.PUT);
         }
 
         /// <summary>
@@ -190,8 +185,7 @@ namespace EInvoiceTools.WelteriaWebservices
             }
 
             string uri = string.Format(InvoiceXmlUri, ApiBaseUri, referenceNumber);
-            byte[] data = await DownloadXmlSigned(uri, Method.GET);
-            return data;
+            return await DownloadXmlSigned(uri, Method.GET);
         }
 
         /// <summary>
@@ -222,15 +216,13 @@ namespace EInvoiceTools.WelteriaWebservices
 
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                string resp = response.Content;
-                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(resp);
+                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(response.Content);
                 if (errorMessages == null) errorMessages = new ErrorMessages { Errors = "Fatal error" };
 
                 throw new RestException($"Lỗi: {errorMessages.Errors} - Mã lỗi: {response.StatusCode}");
             }
 
-            var data = response.RawBytes;
-            return data;
+            return response.RawBytes;
         }
 
         /// <summary>
@@ -263,15 +255,13 @@ namespace EInvoiceTools.WelteriaWebservices
 
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                string materialData = response.Content;
-                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(materialData);
+                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(response.Content);
                 if (errorMessages == null) errorMessages = new ErrorMessages { Errors = "Fatal error" };
 
                 throw new RestException($"Lỗi: {errorMessages.Errors} - Mã lỗi: {response.StatusCode}");
             }
 
-            var data = response.Content;
-            var respData = JsonConvert.DeserializeObject<Dictionary<string, string>>(data);
+            var respData = JsonConvert.DeserializeObject<Dictionary<string, string>>(response.Content);
             // Throws KeyNotFoundException if the reply has no "signingNodePath" entry.
             return respData["signingNodePath"];
         }
@@ -303,16 +293,13 @@ namespace EInvoiceTools.WelteriaWebservices
 
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                string materialData = response.Content;
-                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(materialData);
+                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(response.Content);
                 if (errorMessages == null) errorMessages = new ErrorMessages { Errors = "Fatal error" };
 
                 throw new RestException($"Lỗi: {errorMessages.Errors} - Mã lỗi: {response.StatusCode}");
             }
 
-            var data = response.Content;
-            var respData = JsonConvert.DeserializeObject<Dictionary<string, string>>(data);
-            return respData;
+            return JsonConvert.DeserializeObject<Dictionary<string, string>>(response.Content);
         }
 
         /// <summary>
@@ -379,16 +366,13 @@ namespace EInvoiceTools.WelteriaWebservices
 
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                string resp = response.Content;
-                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(resp);
+                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(response.Content);
                 if (errorMessages == null) errorMessages = new ErrorMessages { Errors = "Fatal error" };
 
                 throw new RestException($"Lỗi: {errorMessages.Errors} - Mã lỗi: {response.StatusCode}");
             }
 
-            var data = response.Content;
-            var respData = JsonConvert.DeserializeObject<Dictionary<string, string>>(data);
-            return respData;
+            return JsonConvert.DeserializeObject<Dictionary<string, string>>(response.Content);
         }
 
         /// <summary>
@@ -432,16 +416,13 @@ namespace EInvoiceTools.WelteriaWebservices
 
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                string resp = response.Content;
-                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(resp);
+                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(response.Content);
                 if (errorMessages == null) errorMessages = new ErrorMessages { Errors = "Fatal error" };
 
                 throw new RestException($"Lỗi: {errorMessages.Errors} - Mã lỗi: {response.StatusCode}");
             }
 
-            var data = response.Content;
-            var respData = JsonConvert.DeserializeObject<Dictionary<string, string>>(data);
-            return respData;
+            return JsonConvert.DeserializeObject<Dictionary<string, string>>(response.Content);
         }
 
         /// <summary>
@@ -487,8 +468,7 @@ namespace EInvoiceTools.WelteriaWebservices
 
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                string resp = response.Content;
-                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(resp);
+                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(response.Content);
                 if (errorMessages == null) errorMessages = new ErrorMessages { Errors = "Fatal error" };
 
                 throw new RestException($"Lỗi: {errorMessages.Errors} - Mã lỗi: {response.StatusCode}");
@@ -531,8 +511,7 @@ namespace EInvoiceTools.WelteriaWebservices
 
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                string resp = response.Content;
-                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(resp);
+                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(response.Content);
                 if (errorMessages == null) errorMessages = new ErrorMessages { Errors = "Fatal error" };
 
                 throw new RestException($"Lỗi: {errorMessages.Errors} - Mã lỗi: {response.StatusCode}");
@@ -573,8 +552,7 @@ namespace EInvoiceTools.WelteriaWebservices
 
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                string resp = response.Content;
-                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(resp);
+                var errorMessages = JsonConvert.DeserializeObject<ErrorMessages>(response.Content);
                 if (errorMessages == null) errorMessages = new ErrorMessages { Errors = "Fatal error" };
 
                 throw new RestException($"Lỗi: {errorMessages.Errors} - Mã lỗi: {response.StatusCode}");
