@@ -8,11 +8,11 @@ using Xunit;
 namespace EInvoiceTools.Tests
 {
     /// <summary>
-    /// One test a job of Form1, each on a fresh copy of stubs/data, then the error paths.
+    /// One test for each action of Form1 on a fresh copy of stubs/data, then the error paths.
     /// </summary>
-    public class JobTests
+    public class Form1Tests
     {
-        public JobTests()
+        public Form1Tests()
         {
             Signing.ResetData();
         }
