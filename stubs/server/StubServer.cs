@@ -38,8 +38,8 @@ namespace StubServer
 
         class Reply : Exception
         {
-            public int Status;
-            public Reply(int status, string message) : base(message) { Status = status; }
+            public HttpStatusCode Status;
+            public Reply(HttpStatusCode status, string message) : base(message) { Status = status; }
         }
 
         void Handle(HttpListenerContext context)
@@ -57,7 +57,7 @@ namespace StubServer
                 var path = request.Url.AbsolutePath;
                 var route = path.Substring(Math.Max(0, path.IndexOf("/welteria-")));
                 var reply = Route(request, route, body, out var contentType);
-                Send(response, 200, contentType, reply);
+                Send(response, HttpStatusCode.OK, contentType, reply);
             }
             catch (Reply ex)
             {
@@ -65,15 +65,15 @@ namespace StubServer
             }
             catch (Exception ex)
             {
-                Send(response, 400, "application/json", JsonConvert.SerializeObject(new { errors = ex.Message }));
+                Send(response, HttpStatusCode.BadRequest, "application/json", JsonConvert.SerializeObject(new { errors = ex.Message }));
             }
             Console.WriteLine($"{request.HttpMethod} {request.Url.AbsolutePath} -> {response.StatusCode}");
         }
 
-        static void Send(HttpListenerResponse response, int status, string contentType, object reply)
+        static void Send(HttpListenerResponse response, HttpStatusCode status, string contentType, object reply)
         {
             var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes((string)reply);
-            response.StatusCode = status;
+            response.StatusCode = (int)status;
             response.ContentType = contentType;
             response.ContentLength64 = bytes.Length;
             response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -88,7 +88,7 @@ namespace StubServer
 
             if (action != "header-info" && action != "complete-signing-buyer" && request.Headers["api_key"] != _apiKey)
             {
-                throw new Reply(401, "Phiên đăng nhập hết hạn");
+                throw new Reply(HttpStatusCode.Unauthorized, "Phiên đăng nhập hết hạn");
             }
 
             var id = document.Groups[3].Value;
@@ -106,17 +106,17 @@ namespace StubServer
                     var form = ReadMultipart(request.ContentType, body);
                     if (action == "complete-signing-buyer" && (!form.ContainsKey("clientId") || form["clientId"].Length == 0))
                     {
-                        throw new Reply(400, "Thiếu clientId");
+                        throw new Reply(HttpStatusCode.BadRequest, "Thiếu clientId");
                     }
                     if (form.ContainsKey("contentFile"))
                     {
                         if (action == "complete-signing-seller" && (!form.ContainsKey("signedBy") || form["signedBy"].Length == 0))
                         {
-                            throw new Reply(400, "Thiếu signedBy");
+                            throw new Reply(HttpStatusCode.BadRequest, "Thiếu signedBy");
                         }
                         if (!SignaturesValid(form["contentFile"]))
                         {
-                            throw new Reply(400, "Chữ ký không hợp lệ");
+                            throw new Reply(HttpStatusCode.BadRequest, "Chữ ký không hợp lệ");
                         }
                         File.WriteAllBytes(DocumentPath(id), form["contentFile"]);
                     }
@@ -126,7 +126,7 @@ namespace StubServer
                     var nodePaths = JObject.Parse(File.ReadAllText(Path.Combine(_dataFolder, "signing-nodes.json")));
                     if (nodePaths[signingType] == null)
                     {
-                        throw new Reply(400, $"Không có chỗ ký cho loại {signingType}");
+                        throw new Reply(HttpStatusCode.BadRequest, $"Không có chỗ ký cho loại {signingType}");
                     }
                     return JsonConvert.SerializeObject(new { signingNodePath = (string)nodePaths[signingType] });
                 case "/welteria-common/signing":
@@ -143,12 +143,12 @@ namespace StubServer
                     var record = JObject.Parse(Encoding.UTF8.GetString(body));
                     if (string.IsNullOrEmpty((string)record["IdValue"]))
                     {
-                        throw new Reply(400, "Thiếu IdValue");
+                        throw new Reply(HttpStatusCode.BadRequest, "Thiếu IdValue");
                     }
                     File.AppendAllText(Path.Combine(_dataFolder, "digital-signatures.txt"), record.ToString(Newtonsoft.Json.Formatting.None) + "\n");
                     return "{}";
             }
-            throw new Reply(404, $"Không có {route}");
+            throw new Reply(HttpStatusCode.NotFound, $"Không có {route}");
         }
 
         /// <summary>
@@ -199,7 +199,7 @@ namespace StubServer
             var path = DocumentPath(id);
             if (!File.Exists(path))
             {
-                throw new Reply(404, $"Không tìm thấy tài liệu {id}");
+                throw new Reply(HttpStatusCode.NotFound, $"Không tìm thấy tài liệu {id}");
             }
             return File.ReadAllBytes(path);
         }
