@@ -280,7 +280,7 @@ namespace EInvoiceTools
                 // one document; anything else is later cast to IEnumerable<ItemData> and signed
                 // item by item.
                 var dataType = pullData.GetType().Name;
-                if (dataType.ToLower().Equals("Byte[]".ToLower()))
+                if (dataType.ToLower().Equals("byte[]"))
                 {
                     batchSigning = "N";
                 }
